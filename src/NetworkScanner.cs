@@ -238,6 +238,7 @@ namespace LogsPolice
         /// </summary>
         public static void Initialize()
         {
+            InitMessageTypeDescriptions();
             NetworkScanner.monitor = new FFXIVNetworkMonitor();
             NetworkScanner.monitor.MessageReceived = (string connection, long epoch, byte[] message) =>
             {
@@ -248,10 +249,6 @@ namespace LogsPolice
                 OnMessageSent(connection, epoch, message);
             };
             NetworkScanner.monitor.Start();
-
-            // The description map is only built after Start. A packet that gets past the filters
-            // before then finds MessageTypeDescriptions null, throws, and the error is logged.
-            InitMessageTypeDescriptions();
         }
 
         public static void Deinitialize()

@@ -81,5 +81,17 @@ namespace LogsPolice.Tests
             Assert.Equal("00 01 02 03 04 05 06 07  08 09 0A 0B 0C 0D 0E 0F \n10 11 12 13 ",
                 NetworkScanner.getByteStr(bytes));
         }
+
+        [Fact]
+        public void InitializeJoinsTheMonitorAndBuildsTheDescriptions()
+        {
+            NetworkScanner.MessageTypeDescriptions = null;
+            NetworkScanner.Initialize();
+
+            string log = Log(() => NetworkScanner.monitor.MessageReceived("conn", 0, Packet(0x8a, 48)));
+            NetworkScanner.Deinitialize();
+
+            Assert.Equal("[8A] 获取招募列表 Len:48" + Environment.NewLine, log);
+        }
     }
 }
