@@ -89,7 +89,7 @@ namespace LogsPolice
             string jparty_str = JsonConvert.SerializeObject(jparty);
             byte[] data = Encoding.UTF8.GetBytes(jparty_str);//把字符串编码为UTF-8的字节流
             //HttpPost URL
-            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create("http://zalletor.example/api/asp/");
+            HttpWebRequest httpWebRequest = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.ServerUrl);
             httpWebRequest.Method = "POST";
             httpWebRequest.ContentLength = data.Length;//发送上下文的长度
             Stream stream = httpWebRequest.GetRequestStream();//获取需要向请求数据流中写入的对象

@@ -50,16 +50,13 @@ namespace LogsPolice
             float party_score = 0.0F;
             TextBox_PartyMember_Name.Document.Blocks.Clear();
             TextBox_PartyMember_Score.Document.Blocks.Clear();
-            // An empty party gives a count of 0, so the average becomes float NaN. It is then
-            // shown as "NaN" and coloured Gold, because every comparison in getScoreColor is false
-            // for NaN.
             foreach (var jm in jparty.party)
             {
                 party_score += jm.score;
                 loadPartyMember(jm.name, jm.score);
             }
             // Unweighted mean of the member scores, e.g. 40, 70 and 100 give 70.0.
-            party_score /= jparty.party.Count;
+            party_score /= Math.Max(jparty.party.Count, 1);
 
             string party_score_str = string.Format("{0:00.0}", party_score);
 
