@@ -11,7 +11,7 @@ namespace LogsPolice.Tests
 {
     public class NetworkScannerTests
     {
-        public static string Log(Action action)
+        static string Log(Action action)
         {
             TextWriter console = Console.Out;
             StringWriter log = new StringWriter();
