@@ -21,14 +21,12 @@ namespace LogsPolice
         {
             var name = new AssemblyName(args.Name).FullName;
             Assembly assembly;
-            // Each cached assembly is handed out once; afterwards its entry is null, so a second
-            // request for the same name throws DllNotFoundException.
-            if (Dlls.TryGetValue(name, out assembly) && assembly != null) //在缓存中找到dll
+            // A name not in the cache returns null, so other resolvers and normal probing go on.
+            if (Dlls.TryGetValue(name, out assembly)) //在缓存中找到dll
             {
-                Dlls[name] = null;//解决由于空值导致的异常
                 return assembly;
             }
-            throw new DllNotFoundException(name);
+            return null;
         }
 
         public static void RegistDLL() //注册dll
@@ -49,9 +47,12 @@ namespace LogsPolice
                 {
                     try
                     {
-                        var stream = assembly.GetManifestResourceStream(resource);
-                        Byte[] buffer = new Byte[stream.Length];
-                        stream.Read(buffer, 0, (int)stream.Length);
+                        Byte[] buffer;
+                        using (var stream = assembly.GetManifestResourceStream(resource))
+                        {
+                            buffer = new Byte[stream.Length];
+                            stream.Read(buffer, 0, (int)stream.Length);
+                        }
 
                         var assm = Assembly.Load(buffer);
 

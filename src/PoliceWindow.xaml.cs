@@ -40,7 +40,8 @@ namespace LogsPolice
             this.timer_hide = new System.Timers.Timer((double)(1000 * Properties.Settings.Default.OverlayHideTime));
             this.timer_hide.Elapsed += this.OnTimerHide;
             this.timer_hide.AutoReset = true;
-            this.timer_hide.Start();
+            if(Properties.Settings.Default.OverlayAutoHide == true)
+                this.timer_hide.Start();
         }
 
         public void refreshParty(JsonParty jparty)

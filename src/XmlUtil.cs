@@ -18,14 +18,16 @@ namespace LogsPolice
         {
             try
             {
-                // The file is opened in Open mode, so a missing path throws. The stream is only
-                // closed on success.
-                FileStream fs = new FileStream(file_path, FileMode.Open);
-                StreamReader sr = new StreamReader(fs, Encoding.UTF8);
-                XmlSerializer _XmlSerializer = new XmlSerializer(type);
-                object obj = _XmlSerializer.Deserialize(sr);
-                fs.Close();
-                return obj;
+                // The file is opened in Open mode, so a missing path throws. The stream is closed
+                // on failure too.
+                using (FileStream fs = new FileStream(file_path, FileMode.Open))
+                {
+                    StreamReader sr = new StreamReader(fs, Encoding.UTF8);
+                    XmlSerializer _XmlSerializer = new XmlSerializer(type);
+                    object obj = _XmlSerializer.Deserialize(sr);
+                    fs.Close();
+                    return obj;
+                }
             }
             catch (Exception)
             {

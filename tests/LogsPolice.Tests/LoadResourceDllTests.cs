@@ -17,6 +17,7 @@ namespace LogsPolice.Tests
             LoadResourceDll.RegistDLL();
 
             Assert.Equal(name, Assembly.Load(name).FullName);
+            Assert.Throws<FileNotFoundException>(() => Assembly.Load("NotCarried, Version=1.0.0.0"));
         }
     }
 }
