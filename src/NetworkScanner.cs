@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using System.Text;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
