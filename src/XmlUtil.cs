@@ -24,7 +24,6 @@ namespace LogsPolice
                     StreamReader sr = new StreamReader(fs, Encoding.UTF8);
                     XmlSerializer _XmlSerializer = new XmlSerializer(type);
                     object obj = _XmlSerializer.Deserialize(sr);
-                    fs.Close();
                     return obj;
                 }
             }
